@@ -37,6 +37,21 @@ namespace StreamingSettingTransfer
         CancelButton.ViewWillDraw();
         AgreeButton.ViewWillDraw();
         USButton.State = NSCellStateValue.On;
+        _usEula = ReadEulaFile(_usEulaName);
+        _othersEula = ReadEulaFile(_othersEulaName);
+        ShowEula();
+    }
+
+    public override void ViewDidAppear ()
+    {
+        base.ViewDidAppear ();
+        var destination = GetDestinationInfo();
+        if (destination != "")
+        {
+            _destination = destination;
+            View.Window.Menu.Items[0].Submenu.Items[0].Enabled = true;
+            PerformSegue("Main", this);
+        }
     }
 
     public override NSObject RepresentedObject {
@@ -92,6 +107,15 @@ namespace StreamingSettingTransfer
                 return "";
             }
             return "";
+        }
+        private void ShowEula()
+        {
+            ((NSTextView)LicenseTextView.DocumentView).Value = OthersButton.State == NSCellStateValue.On ? _othersEula : _usEula;
+        }
+        [Action("RegionButtonClick:")]
+        void RegionButtonClick(Foundation.NSObject sender)
+        {
+            ShowEula();
         }
         [Action("AgreeButtonClick:")]
         void AgreeButtonClick(Foundation.NSObject sender)

@@ -328,6 +328,7 @@ namespace AppKit
             if (window == null)
             {
                 Console.WriteLine("no window");
+                Console.WriteLine();
                 return;
             }
             Console.WriteLine("window: " + Quote(window.Title));
@@ -340,6 +341,7 @@ namespace AppKit
             {
                 Console.WriteLine("  " + outlet.Name + ": " + Show(outlet.GetValue(screen) as NSView));
             }
+            Console.WriteLine();
         }
 
         static IEnumerable<string> Labels(NSView view) =>
