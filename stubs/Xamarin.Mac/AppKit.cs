@@ -534,6 +534,7 @@ namespace AppKit
 
         internal void Close()
         {
+            ContentViewController?.ViewWillDisappear();
             WillClose?.Invoke(this, EventArgs.Empty);
             Visible = false;
             Host.Windows.Remove(this);
