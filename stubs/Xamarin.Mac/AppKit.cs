@@ -109,7 +109,6 @@ namespace AppKit
     {
         internal string SegueDestination;
 
-        public string Title { get; set; }
         public bool Enabled { get; set; } = true;
         public NSMenu Submenu { get; set; }
     }
@@ -144,10 +143,10 @@ namespace AppKit
             Host.Terminated = true;
         }
 
-        /// <summary>A null target sends the action to the first responder: the field editor of the field being edited.</summary>
+        /// <summary>Sends the action to the first responder: the field editor of the field being edited.</summary>
         public bool SendAction(Selector theAction, NSObject theTarget, NSObject sender)
         {
-            var editor = (theTarget as NSText) ?? Host.FrontWindow?.Editor;
+            var editor = Host.FrontWindow?.Editor;
             return editor != null && editor.Client != null && editor.Perform(theAction.Name);
         }
     }

@@ -124,7 +124,6 @@ namespace AppKit
         {
             Items = menu.Element("items").Elements("menuItem").Select(item => new NSMenuItem
             {
-                Title = (string)item.Attribute("title"),
                 Enabled = (string)item.Attribute("enabled") != "NO",
                 Submenu = MakeMenu(item.Element("menu")),
                 SegueDestination = (string)Connections(item, "segue").FirstOrDefault()?.Attribute("destination"),

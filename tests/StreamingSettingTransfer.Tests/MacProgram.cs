@@ -26,8 +26,8 @@ namespace StreamingSettingTransfer.Tests
         /// <summary>Starts the program and returns its first screen.</summary>
         public string Start()
         {
-            var start = new ProcessStartInfo("dotnet") { WorkingDirectory = Folder, RedirectStandardInput = true, RedirectStandardOutput = true };
             Stop();
+            var start = new ProcessStartInfo("dotnet") { WorkingDirectory = Folder, RedirectStandardInput = true, RedirectStandardOutput = true };
             start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "StreamingSettingTransfer.Mac.dll"));
             process = Process.Start(start);
             return Read();
