@@ -586,7 +586,8 @@ namespace AppKit
         {
             var sheet = new NSWindow();
             sheet.ContentViewController = viewController;
-            View.Window.Sheets.Add(sheet);
+            // A view still being put into its window (a segue from ViewDidLoad) has none yet: the front window takes the sheet.
+            (View.Window ?? Host.FrontWindow).Sheets.Add(sheet);
             sheet.Show();
         }
 

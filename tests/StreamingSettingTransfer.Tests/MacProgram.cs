@@ -7,8 +7,8 @@ using System.Text.RegularExpressions;
 namespace StreamingSettingTransfer.Tests
 {
     /// <summary>
-    /// The Mac program on the stand-in host, started in a working folder of its own that holds the PDFs, as in its output
-    /// folder. Send gives one input line and returns what the program printed for it.
+    /// The Mac program on the stand-in host, copied with its files to a folder of its own and started there, as in its
+    /// output folder. Send gives one input line and returns what the program printed for it.
     /// </summary>
     sealed class MacProgram : IDisposable
     {
@@ -17,18 +17,27 @@ namespace StreamingSettingTransfer.Tests
 
         public MacProgram()
         {
-            foreach (var pdf in new[] { "Help.pdf", "License_US.pdf", "License_Others.pdf" })
+            foreach (var file in new[] { "StreamingSettingTransfer.Mac.dll", "StreamingSettingTransfer.Mac.runtimeconfig.json",
+                "Xamarin.Mac.dll", "Info.plist", "Main.storyboard", "Help.pdf", "License_US.pdf", "License_Others.pdf" })
             {
-                File.Copy(Path.Combine(AppContext.BaseDirectory, pdf), Path.Combine(Folder, pdf));
+                File.Copy(Path.Combine(AppContext.BaseDirectory, file), Path.Combine(Folder, file));
             }
         }
 
-        /// <summary>Starts the program and returns its first screen.</summary>
-        public string Start()
+        /// <summary>Starts the program and returns its first screen; asNobody runs it as the user nobody.</summary>
+        public string Start(bool asNobody = false)
         {
             Stop();
-            var start = new ProcessStartInfo("dotnet") { WorkingDirectory = Folder, RedirectStandardInput = true, RedirectStandardOutput = true };
-            start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "StreamingSettingTransfer.Mac.dll"));
+            var start = new ProcessStartInfo(asNobody ? "setpriv" : "dotnet") { WorkingDirectory = Folder, RedirectStandardInput = true, RedirectStandardOutput = true };
+            if (asNobody)
+            {
+                File.SetUnixFileMode(Folder, (UnixFileMode)0x1FF);
+                foreach (var argument in new[] { "--reuid=65534", "--regid=65534", "--clear-groups", "dotnet" })
+                {
+                    start.ArgumentList.Add(argument);
+                }
+            }
+            start.ArgumentList.Add(Path.Combine(Folder, "StreamingSettingTransfer.Mac.dll"));
             process = Process.Start(start);
             return Read();
         }

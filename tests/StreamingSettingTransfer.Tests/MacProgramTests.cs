@@ -14,6 +14,7 @@ namespace StreamingSettingTransfer.Tests
             program.Dispose();
             if (Directory.Exists(volume))
             {
+                File.SetUnixFileMode(volume, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
                 Directory.Delete(volume, true);
             }
         }
@@ -63,6 +64,21 @@ namespace StreamingSettingTransfer.Tests
 
             Assert.Contains("\"" + top + "\"", screen);
             Assert.DoesNotContain("below.pub", screen);
+        }
+
+        [Fact]
+        public void AVolumeThatCannotBeReadShowsTheSystemErrorOverTheMainPage()
+        {
+            Directory.CreateDirectory(volume, UnixFileMode.None);
+            // File modes don't bind root, so root runs the program as nobody.
+            var asNobody = Environment.UserName == "root";
+            program.Start(asNobody);
+            Assert.Contains("dialog: \"Error\" \"System error.\"", program.Send("click AgreeButton"));
+            Assert.Equal("terminated", program.Send("click OKButton").Trim());
+
+            var screen = program.Start(asNobody);
+            Assert.Contains("window: \"Streaming Setting Transfer\"\ndialog: \"Error\" \"System error.\"", screen);
+            Assert.Equal("terminated", program.Send("click OKButton").Trim());
         }
 
         [Fact]
