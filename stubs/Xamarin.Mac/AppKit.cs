@@ -10,12 +10,12 @@ using ObjCRuntime;
 
 namespace AppKit
 {
-    public enum NSCellStateValue { Mixed = -1, Off = 0, On = 1 }
-    public enum NSFocusRingType { Default, None, Exterior }
-    public enum NSTextAlignment { Left, Right, Center, Justified, Natural }
+    public enum NSCellStateValue { Off = 0, On = 1 }
+    public enum NSFocusRingType { None }
+    public enum NSTextAlignment { Center }
     public enum NSEventType { KeyDown = 10 }
     [Flags] public enum NSFontTraitMask { Italic = 1 }
-    [Flags] public enum NSWindowStyle : ulong { Borderless = 0, Titled = 1, Closable = 2, Miniaturizable = 4, Resizable = 8 }
+    [Flags] public enum NSWindowStyle : ulong { Titled = 1, Closable = 2, Resizable = 8 }
     [Flags] public enum NSTrackingAreaOptions { MouseEnteredAndExited = 0x01, MouseMoved = 0x02, ActiveAlways = 0x80, InVisibleRect = 0x200 }
 
     [Flags]
@@ -273,7 +273,6 @@ namespace AppKit
 
     public class NSTextField : NSControl
     {
-        public NSTextField() { }
         public NSTextField(IntPtr handle) : base(handle) { }
 
         public NSTextFieldCell Cell { get; set; } = new NSTextFieldCell(NSObjectFlag.Empty);
@@ -291,7 +290,6 @@ namespace AppKit
     {
         internal readonly List<NSObject> Items = new List<NSObject>();
 
-        public NSComboBox() { }
         public NSComboBox(IntPtr handle) : base(handle) { }
 
         public nint SelectedIndex { get; private set; } = -1;
@@ -323,7 +321,6 @@ namespace AppKit
 
     public class NSCell : NSObject
     {
-        public NSCell() { }
         public NSCell(IntPtr handle) : base(handle) { }
         public NSCell(NSObjectFlag t) : base(t) { }
 

@@ -87,9 +87,7 @@ namespace Foundation
 
     public class NSAttributedString : NSObject
     {
-        public NSAttributedString(string str, NSFont font = null, NSColor foregroundColor = null) { Value = str; }
-
-        public string Value { get; }
+        public NSAttributedString(string str, NSFont font = null, NSColor foregroundColor = null) { }
     }
 
     public class NSMutableAttributedString : NSAttributedString
@@ -121,13 +119,11 @@ namespace Foundation
     public class NSTimer : NSObject
     {
         internal DateTime FireDate;
-        internal double Interval;
-        internal bool Repeats;
         internal Action<NSTimer> Block;
 
         public static NSTimer CreateScheduledTimer(double seconds, bool repeats, Action<NSTimer> block)
         {
-            var timer = new NSTimer { FireDate = DateTime.UtcNow.AddSeconds(seconds), Interval = seconds, Repeats = repeats, Block = block };
+            var timer = new NSTimer { FireDate = DateTime.UtcNow.AddSeconds(seconds), Block = block };
             Host.Timers.Add(timer);
             return timer;
         }

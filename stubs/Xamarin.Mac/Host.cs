@@ -84,7 +84,7 @@ namespace AppKit
             var custom = (string)element.Attribute("customClass");
             var tag = element.Name.LocalName;
             var type = custom != null ? registered[custom]
-                : typeof(Host).Assembly.GetType("AppKit.NS" + char.ToUpperInvariant(tag[0]) + tag.Substring(1)) ?? typeof(NSObject);
+                : typeof(Host).Assembly.GetType("AppKit.NS" + char.ToUpperInvariant(tag[0]) + tag.Substring(1));
             var coder = type.GetConstructor(AnyInstance, new[] { typeof(NSCoder) });
             if (coder?.GetCustomAttribute<ExportAttribute>()?.Selector == "initWithCoder:")
             {
@@ -210,14 +210,7 @@ namespace AppKit
         {
             foreach (var timer in Timers.Where(t => t.FireDate <= DateTime.UtcNow).ToList())
             {
-                if (timer.Repeats)
-                {
-                    timer.FireDate = timer.FireDate.AddSeconds(timer.Interval);
-                }
-                else
-                {
-                    Timers.Remove(timer);
-                }
+                Timers.Remove(timer);
                 timer.Block(timer);
             }
         }
