@@ -240,10 +240,10 @@ namespace StreamingSettingTransfer
             try
             {
                 // FileMode.Create truncates an existing file, which is why the overwrite question
-                // comes first.
+                // comes first and the data is made before the file is opened.
+                var data = SSTData.MakeOutputData(DisplayName, DestinationURL, StreamName, pubKeyPath);
                 using (var stream = new FileStream(outFilePath, FileMode.Create))
                 {
-                    var data = SSTData.MakeOutputData(DisplayName, DestinationURL, StreamName, pubKeyPath);
                     stream.Write(data, 0, data.Length);
                 }
             }

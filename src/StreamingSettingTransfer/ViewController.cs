@@ -152,12 +152,12 @@ namespace StreamingSettingTransfer
 
             try {
                 var pubFilePath = PubKeyListComboBox.StringValue;
+
+                string password = _isShowPassword ? StreamName.StringValue : StreamNameSecure.StringValue;
+
+                var createData = SSTData.MakeOutputData (DisplayName.StringValue, DestinationURL.StringValue, password, pubFilePath);
                 
                 using (var stream = new FileStream (_outputFilePath, FileMode.Create)) {
-
-                    string password = _isShowPassword ? StreamName.StringValue : StreamNameSecure.StringValue;
-
-                    var createData = SSTData.MakeOutputData (DisplayName.StringValue, DestinationURL.StringValue, password, pubFilePath);
 
                     stream.Write (createData, 0, createData.Length);
 

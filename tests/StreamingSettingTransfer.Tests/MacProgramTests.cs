@@ -107,7 +107,10 @@ namespace StreamingSettingTransfer.Tests
             bad[20] ^= 1;
             File.WriteAllBytes(badPath, bad);
             var outPath = Path.Combine(volume, "key_setting7.rtmp");
-            program.Start();
+            // A read-only key file is enough; root, whom file modes don't bind, runs the program as nobody.
+            File.SetUnixFileMode(volume, (UnixFileMode)0x1FF);
+            File.SetUnixFileMode(keyPath, UnixFileMode.UserRead | UnixFileMode.GroupRead | UnixFileMode.OtherRead);
+            program.Start(Environment.UserName == "root");
             var screen = program.Send("click AgreeButton");
             program.SelectKey(screen, keyPath);
             program.Send("type PresetNo 07");
@@ -127,8 +130,16 @@ namespace StreamingSettingTransfer.Tests
             Assert.NotEqual(written, File.ReadAllBytes(outPath));
             program.Send("click OKButton");
 
+            var badOutPath = Path.Combine(volume, "bad_setting7.rtmp");
             program.SelectKey(screen, badPath);
             Assert.Contains("dialog: \"Create File failed\"", program.Send("click CreateFileButton"));
+            Assert.False(File.Exists(badOutPath));
+            program.Send("click OKButton");
+            File.WriteAllBytes(badOutPath, written);
+            File.SetUnixFileMode(badOutPath, (UnixFileMode)0x1B6);
+            Assert.Contains("dialog: \"Warning\"", program.Send("click CreateFileButton"));
+            Assert.Contains("dialog: \"Create File failed\"", program.Send("click OKButton"));
+            Assert.Equal(written, File.ReadAllBytes(badOutPath));
         }
 
         [Fact]

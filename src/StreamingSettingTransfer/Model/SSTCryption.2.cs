@@ -105,7 +105,7 @@ namespace StreamingSettingTransfer.Model
             {
                 byte[] publicKeyData = null;
 
-                using (var fs = new FileStream(publickeyPath, FileMode.Open))
+                using (var fs = new FileStream(publickeyPath, FileMode.Open, FileAccess.Read))
                 {
                     int size = (int)new FileInfo(publickeyPath).Length;
 					byte[] buf = new byte[size];

@@ -162,7 +162,7 @@ namespace StreamingSettingTransfer.Model
             try
             {
                 byte[] encodedKey = null;
-                using (var stream = new FileStream(publickeyPath, FileMode.Open))
+                using (var stream = new FileStream(publickeyPath, FileMode.Open, FileAccess.Read))
                 {
                     // ファイルバイトサイズ取得
                     var length = (int)new FileInfo(publickeyPath).Length;
