@@ -14,12 +14,12 @@ namespace StreamingSettingTransfer
     {
             ViewWillDraw();
             this.Editable = false;
+            this.WillPopUp += (object sender, EventArgs e) => { _popup = true; };
+            this.WillDismiss += (object sender, EventArgs e) => { _popup = false; };
     }
         public override void ViewWillDraw()
         {
             base.ViewWillDraw();
-            this.WillPopUp += (object sender, EventArgs e) => { _popup = true; };
-            this.WillDismiss += (object sender, EventArgs e) => { _popup = false; };
         }
 
         public override void DrawRect(CGRect cellFrame)

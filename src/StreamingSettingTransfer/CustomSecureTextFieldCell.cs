@@ -16,7 +16,7 @@ namespace StreamingSettingTransfer
         {
         }
 
-        public CustomSecureTextFieldCell (NSCoder coder) : base (NSObjectFlag.Empty)
+        public CustomSecureTextFieldCell (NSCoder coder) : base (coder)
         {
         }
 

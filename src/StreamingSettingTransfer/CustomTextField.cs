@@ -13,7 +13,7 @@ namespace StreamingSettingTransfer
         private readonly int defaultRangeVal = 256;
         private string _oldStringVal = String.Empty;
         private string _permissionCharacters = "^[0-9]*$";
-        private static NSRange _selectRange = new NSRange(256, 256);
+        private NSRange _selectRange = new NSRange(256, 256);
         private int _maxLen;
         private bool isFourcus = false;
         private NSTrackingArea _trackingArea;
@@ -132,6 +132,7 @@ namespace StreamingSettingTransfer
 
             bezierPath.MoveTo(new CGPoint(0, 0));
             bezierPath.LineTo(new CGPoint(cellFrame.Width, 0));
+            bezierPath.Stroke();
         }
 
         public override bool NeedsToDraw(CGRect aRect)

@@ -14,7 +14,7 @@ namespace StreamingSettingTransfer
 		{
 		}
 
-		public CustomTextFieldCell(NSCoder coder) : base(NSObjectFlag.Empty)
+		public CustomTextFieldCell(NSCoder coder) : base(coder)
 		{
 		}
 

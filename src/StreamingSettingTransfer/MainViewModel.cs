@@ -200,6 +200,7 @@ namespace StreamingSettingTransfer
                     view.Owner = _view;
                 }
                 view.ShowDialog();
+                return;
             }
 
             // 上書きチェック

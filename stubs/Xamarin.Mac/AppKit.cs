@@ -334,6 +334,7 @@ namespace AppKit
     {
         public NSTextFieldCell(IntPtr handle) : base(handle) { }
         public NSTextFieldCell(NSObjectFlag t) : base(t) { }
+        public NSTextFieldCell(NSCoder coder) : base(NSObjectFlag.Empty) { }
 
         public NSColor BackgroundColor { get; set; }
         public NSAttributedString PlaceholderAttributedString { get; set; }
@@ -343,6 +344,7 @@ namespace AppKit
     {
         public NSSecureTextFieldCell(IntPtr handle) : base(handle) { }
         public NSSecureTextFieldCell(NSObjectFlag t) : base(t) { }
+        public NSSecureTextFieldCell(NSCoder coder) : base(coder) { }
     }
 
     public class NSComboBoxCell : NSTextFieldCell

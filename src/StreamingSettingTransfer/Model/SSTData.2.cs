@@ -99,6 +99,7 @@ namespace StreamingSettingTransfer.Model
                 var length = target.Length;
                 SHA512 sha512 = new SHA512Managed();
                 var hash = sha512.ComputeHash(target);
+                sha512.Dispose();
                 Array.Resize(ref target, target.Length + 4 + hash.Length);
 
                 target = Util.JoinByte(Util.ReverseBytes(BitConverter.GetBytes(hash.Length)),

@@ -105,6 +105,7 @@ namespace StreamingSettingTransfer.Model
 
                 foreach (var drive in directorys)
                 {
+                    if (!IsRemovable(drive.Substring(0, 1))) { continue; }
                     foreach (var filePath in Directory.EnumerateFiles(drive, fileName))
                     {
                         files.Add(filePath);
