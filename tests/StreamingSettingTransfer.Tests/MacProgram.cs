@@ -24,10 +24,14 @@ namespace StreamingSettingTransfer.Tests
             }
         }
 
-        /// <summary>Starts the program and returns its first screen; asNobody runs it as the user nobody.</summary>
-        public string Start(bool asNobody = false)
+        /// <summary>
+        /// Starts the program and returns its first screen. With fileModesBind, tests run as root start it as the user
+        /// nobody, since file modes don't bind root.
+        /// </summary>
+        public string Start(bool fileModesBind = false)
         {
             Stop();
+            var asNobody = fileModesBind && Environment.UserName == "root";
             var start = new ProcessStartInfo(asNobody ? "setpriv" : "dotnet") { WorkingDirectory = Folder, RedirectStandardInput = true, RedirectStandardOutput = true };
             if (asNobody)
             {

@@ -70,13 +70,11 @@ namespace StreamingSettingTransfer.Tests
         public void AVolumeThatCannotBeReadShowsTheSystemErrorOverTheMainPage()
         {
             Directory.CreateDirectory(volume, UnixFileMode.None);
-            // File modes don't bind root, so root runs the program as nobody.
-            var asNobody = Environment.UserName == "root";
-            program.Start(asNobody);
+            program.Start(fileModesBind: true);
             Assert.Contains("dialog: \"Error\" \"System error.\"", program.Send("click AgreeButton"));
             Assert.Equal("terminated", program.Send("click OKButton").Trim());
 
-            var screen = program.Start(asNobody);
+            var screen = program.Start(fileModesBind: true);
             Assert.Contains("window: \"Streaming Setting Transfer\"\ndialog: \"Error\" \"System error.\"", screen);
             Assert.Equal("terminated", program.Send("click OKButton").Trim());
         }
@@ -107,10 +105,10 @@ namespace StreamingSettingTransfer.Tests
             bad[20] ^= 1;
             File.WriteAllBytes(badPath, bad);
             var outPath = Path.Combine(volume, "key_setting7.rtmp");
-            // A read-only key file is enough; root, whom file modes don't bind, runs the program as nobody.
+            // A read-only key file is enough.
             File.SetUnixFileMode(volume, (UnixFileMode)0x1FF);
             File.SetUnixFileMode(keyPath, UnixFileMode.UserRead | UnixFileMode.GroupRead | UnixFileMode.OtherRead);
-            program.Start(Environment.UserName == "root");
+            program.Start(fileModesBind: true);
             var screen = program.Send("click AgreeButton");
             program.SelectKey(screen, keyPath);
             program.Send("type PresetNo 07");
