@@ -29,10 +29,10 @@ namespace StreamingSettingTransfer.Tests
             var keyPath = Path.Combine(dir, "key.pub");
             using var rsa = KeyFile.Write(keyPath);
 
-            SSTCryption.getKey(out var key, out var cript, keyPath);
+            SSTCryption.getKey(out var key, out var encryptedKey, keyPath);
 
             Assert.Equal(48, key.Length);
-            Assert.Equal(key, rsa.Decrypt(cript, RSAEncryptionPadding.Pkcs1));
+            Assert.Equal(key, rsa.Decrypt(encryptedKey, RSAEncryptionPadding.Pkcs1));
         }
 
         [Fact]

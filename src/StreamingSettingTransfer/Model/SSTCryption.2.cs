@@ -18,10 +18,10 @@ namespace StreamingSettingTransfer.Model
         // </summary>
         // <param name="plainText">暗号化前の文字列</param>
         // <param name="encryptKeyData">[OUT]暗号化した共通鍵</param>
-        // <param name="privateKeyPath">暗号化の公開鍵パス</param>
+        // <param name="publicKeyPath">暗号化の公開鍵パス</param>
         // <returns>byte[]</returns>
         /// <summary>AES暗号化</summary>
-        public static byte[] AESEncrypt(string plainText, out byte[] encryptKeyData, string privateKeyPath)
+        public static byte[] AESEncrypt(string plainText, out byte[] encryptKeyData, string publicKeyPath)
         {
             AesCryptoServiceProvider aes = null;
             byte[] encryptData = null;
@@ -49,7 +49,7 @@ namespace StreamingSettingTransfer.Model
                     var tmpKey = new byte[48];
                     Array.Copy(aes.IV, 0, tmpKey, 0, 16);
                     Array.Copy(aes.Key, 0, tmpKey, 16, 32);
-                    encryptKeyData = SACEncrypt(tmpKey, privateKeyPath);
+                    encryptKeyData = SACEncrypt(tmpKey, publicKeyPath);
                     encryptData = ms.ToArray();
                 }
                 
@@ -65,7 +65,7 @@ namespace StreamingSettingTransfer.Model
             }
         }
         
-        public static void getKey(out byte[] key,out byte[] cript, string privateKeyPath)
+        public static void getKey(out byte[] key,out byte[] encryptedKey, string publicKeyPath)
         {
             AesCryptoServiceProvider aes = null;
             
@@ -82,7 +82,7 @@ namespace StreamingSettingTransfer.Model
                 Array.Copy(aes.IV, 0, tmpKey, 0, 16);
                 Array.Copy(aes.Key, 0, tmpKey, 16, 32);
                 key = tmpKey;
-                cript = SACEncrypt(tmpKey, privateKeyPath);
+                encryptedKey = SACEncrypt(tmpKey, publicKeyPath);
                 return;
             }
             catch
@@ -114,7 +114,7 @@ namespace StreamingSettingTransfer.Model
 					// 直近のキーハッシュを作成して突き合わせる
 					byte[] keyData = null;
 					byte[] hash = null;
-					ParsekeyData(buf, out keyData, out hash);
+					ParseKeyData(buf, out keyData, out hash);
 					if (!CheckKeyHash(Util.GetPartByte(buf,0,(uint)(buf.Length - (4 + hash.Length))), hash))
 					{
 						throw new CryptographicException("Public key hash mismatch.");
@@ -141,7 +141,7 @@ namespace StreamingSettingTransfer.Model
             }
         }
 
-		private static void ParsekeyData(byte[] data,out byte[] key,out byte[] hash)
+		private static void ParseKeyData(byte[] data,out byte[] key,out byte[] hash)
 		{
 			try{
 				// キー情報長を取得

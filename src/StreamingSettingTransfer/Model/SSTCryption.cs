@@ -28,10 +28,10 @@ namespace StreamingSettingTransfer.Model
         /// 公開鍵を使用した暗号化
         /// <param name="plainText">encryptData</param>
         /// <param name="encryptKeyData">暗号鍵データ中身</param> 
-        /// <param name="privateKeyPath">公開鍵ファイルパス</param> 
+        /// <param name="publicKeyPath">公開鍵ファイルパス</param> 
         /// <return>暗号化後byte列</return>
         /// </summary>
-        public static byte[] AESEncrypt(string plainText, out byte[] encryptKeyData, string privateKeyPath)
+        public static byte[] AESEncrypt(string plainText, out byte[] encryptKeyData, string publicKeyPath)
         {
             // Encrypts the text with a fresh AES-256-CBC key and returns the ciphertext. The
             // 48-byte IV+key block, RSA-encrypted with the key file, comes back through
@@ -81,7 +81,7 @@ namespace StreamingSettingTransfer.Model
                             System.Array.Copy(aesCryptoProvider.Key, 0, keyData, 16, 32);
 
                             // 暗号鍵を公開鍵を使用して暗号化
-                            encryptKeyData = SACEncrypt(keyData, privateKeyPath);
+                            encryptKeyData = SACEncrypt(keyData, publicKeyPath);
 
                             // MemoryStream.ToArray still works after the writer has closed the
                             // stream.
@@ -105,10 +105,10 @@ namespace StreamingSettingTransfer.Model
         /// <summary>
         /// 暗号鍵データ生成のみ実施
         /// <param name="key">暗号鍵データ中身</param> 
-        /// <param name="cript">暗号化された暗号鍵</param>
-        /// <param name="privateKeyPath">公開鍵ファイルパス</param> 
+        /// <param name="encryptedKey">暗号化された暗号鍵</param>
+        /// <param name="publicKeyPath">公開鍵ファイルパス</param> 
         /// </summary>
-        public static void getKey(out byte[] key, out byte[] cript, string privateKeyPath)
+        public static void getKey(out byte[] key, out byte[] encryptedKey, string publicKeyPath)
         {
             // Same key generation as AESEncrypt but without encrypting data. Returns both the
             // plain 48-byte block and its RSA-encrypted form.
@@ -136,7 +136,7 @@ namespace StreamingSettingTransfer.Model
                 key = keyData;
 
                 // 暗号鍵を公開鍵を使用して暗号化
-                cript = SACEncrypt(keyData, privateKeyPath);
+                encryptedKey = SACEncrypt(keyData, publicKeyPath);
             }
             catch { throw; }
             finally
@@ -172,7 +172,7 @@ namespace StreamingSettingTransfer.Model
 
                     byte[] key = null;
                     byte[] hash = null;
-                    ParsekeyData(buf, out key, out hash);
+                    ParseKeyData(buf, out key, out hash);
 
                     // The hash covers every byte before the hash-length field, that is, the file
                     // minus its last 4 + hash length bytes. On a mismatch, no key parsing takes
@@ -182,8 +182,8 @@ namespace StreamingSettingTransfer.Model
                         throw new CryptographicException("Public key file hash mismatch.");
                     }
 
-                    // Code page 65001 is UTF-8. The key part holds PEM text.
-                    var base64Str = Encoding.GetEncoding(65001).GetString(key);
+                    // The key part holds PEM text.
+                    var base64Str = Encoding.UTF8.GetString(key);
 
                     // Remove the public key header and footer lines
                     base64Str = base64Str.Replace("-----BEGIN PUBLIC KEY-----", string.Empty);
@@ -197,17 +197,17 @@ namespace StreamingSettingTransfer.Model
                 }
 
                 // Create CryptParameter from public key
-                using (var cryptoParam = new RSACryptoServiceProvider(2048))
+                using (var rsa = new RSACryptoServiceProvider(2048))
                 {
                     // The 2048 given to the constructor is replaced by the imported key's own
                     // size.
                     var cryptParam = CreatePublicKeyParameter(encodedKey);
 
-                    cryptoParam.ImportParameters(cryptParam);
+                    rsa.ImportParameters(cryptParam);
 
                     // 48 bytes fit in one PKCS#1 v1.5 block, which holds up to modulus size minus
                     // 11 bytes. A 2048-bit key yields 256 bytes of output.
-                    return cryptoParam.Encrypt(data, false);
+                    return rsa.Encrypt(data, false);
                 }
             }
             catch { throw; }
@@ -219,7 +219,7 @@ namespace StreamingSettingTransfer.Model
         /// <param name="key">公開鍵データ</param>
         /// <param name="hash">ハッシュデータ</param>
         /// </summary>
-        private static void ParsekeyData(byte[] data, out byte[] key, out byte[] hash)
+        private static void ParseKeyData(byte[] data, out byte[] key, out byte[] hash)
         {
             try
             {
@@ -246,11 +246,11 @@ namespace StreamingSettingTransfer.Model
         {
             try
             {
-                SHA512Managed target = new SHA512Managed();
+                SHA512Managed sha512 = new SHA512Managed();
 
                 // ReverseBytes changes nothing on little-endian hosts, so the stored hash is
                 // compared as written, element by element.
-                return ((System.Collections.IStructuralEquatable)target.ComputeHash(keyData)).Equals(Util.ReverseBytes(hash), System.Collections.StructuralComparisons.StructuralEqualityComparer);
+                return ((System.Collections.IStructuralEquatable)sha512.ComputeHash(keyData)).Equals(Util.ReverseBytes(hash), System.Collections.StructuralComparisons.StructuralEqualityComparer);
             }
             catch { throw; }
         }

@@ -95,10 +95,10 @@ namespace StreamingSettingTransfer.Model
             {
                 int dataLenPre = target.Length;
 
-                SHA512Managed sha512dManager = new SHA512Managed();
+                SHA512Managed sha512 = new SHA512Managed();
                 // SHA-512 yields 64 bytes, so the data grows by 68 bytes.
-                byte[] hash = sha512dManager.ComputeHash(target);
-                sha512dManager.Dispose();
+                byte[] hash = sha512.ComputeHash(target);
+                sha512.Dispose();
                 Array.Resize(ref target, target.Length + 4 + hash.Length);
 
                 target = Util.JoinByte(Util.ReverseBytes(System.BitConverter.GetBytes(hash.Length)), 0, target, (uint)dataLenPre, 0);

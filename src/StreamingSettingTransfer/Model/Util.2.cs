@@ -15,16 +15,16 @@ namespace StreamingSettingTransfer.Model
 		}
 
         ///<summary>byte配列から一部を複製して取得する。 </summary>
-        ///<param name="date">複製対象のデータ</param>
+        ///<param name="data">複製対象のデータ</param>
         ///<param name="startPos">複製開始位置</param> 
         ///<param name="len">複製の長さ </param> 
         ///<returns>複製データ</returns>
-        public static byte[] GetPartByte(byte[] date, uint startPos, uint len)
+        public static byte[] GetPartByte(byte[] data, uint startPos, uint len)
         {
             try
             {
                 byte[] part = new byte[len];
-                Array.Copy(date, startPos, part, 0, len);
+                Array.Copy(data, startPos, part, 0, len);
                 return part;
             }
             catch
@@ -94,16 +94,16 @@ namespace StreamingSettingTransfer.Model
         /// <summary>
         /// 指定ドライブにある指定ファイル一覧を返す
         /// </summary>
-        /// <param name="directorys">スキャン対象ドライブ(配列)</param>
+        /// <param name="directories">スキャン対象ドライブ(配列)</param>
         /// <param name="fileName">指定ファイル名(*.XXXX)の書式</param>
         /// <returns>指定ファイル一覧</returns>
-        public static ArrayList GetFilePathList(string[] directorys, string fileName)
+        public static ArrayList GetFilePathList(string[] directories, string fileName)
         {
             try
             {
                 var files = new ArrayList();
 
-                foreach (var drive in directorys)
+                foreach (var drive in directories)
                 {
                     if (!IsRemovable(drive.Substring(0, 1))) { continue; }
                     foreach (var filePath in Directory.EnumerateFiles(drive, fileName))

@@ -19,18 +19,18 @@ namespace StreamingSettingTransfer.Model
         
         /// <summary>
         /// 対象バイト列から任意のバイト列を取得
-        /// <param name="date">取得元</param>
+        /// <param name="data">取得元</param>
         /// <param name="startPos">取得開始位置</param>
         /// <param name="len">取得長さ</param>
         /// <return>取得結果</return>
         /// </summary>
-        public static byte[] GetPartByte(byte[] date, uint startPos, uint len)
+        public static byte[] GetPartByte(byte[] data, uint startPos, uint len)
         {
             try
             {
                 // Throws when startPos + len runs past the source, as with a corrupt length field.
                 byte[] target = new byte[len];
-                Array.Copy(date, startPos, target, 0, len);
+                Array.Copy(data, startPos, target, 0, len);
                 return target;
             }
             catch { throw; }
@@ -108,13 +108,13 @@ namespace StreamingSettingTransfer.Model
         /// <param name="fileName">検索ファイル名</param>
         /// <return>Streaming Setting Transferで使用する公開鍵ファイルのパス</return>
         /// </summary>
-        public static ArrayList GetFilePathList(string[] directorys, string fileName)
+        public static ArrayList GetFilePathList(string[] directories, string fileName)
         {
             try
             {
                 var targetList = new ArrayList();
 
-                foreach (var item in directorys)
+                foreach (var item in directories)
                 {
                     // リムーバブルディスクか
                     if (IsRemovable(item.Substring(0, 1)))
