@@ -14,7 +14,7 @@ namespace StreamingSettingTransfer
         private nfloat pointX = 0;
         private nfloat pointY = 0;
         private nfloat controlHeight = 0;
-        private nfloat controlWith = 0;
+        private nfloat controlWidth = 0;
 
         public CustomComboBoxCell () : base(NSObjectFlag.Empty)
         {

@@ -15,7 +15,7 @@ namespace StreamingSettingTransfer
         private string _permissionCharacters = "^[0-9]*$";
         private NSRange _selectRange = new NSRange(256, 256);
         private int _maxLen;
-        private bool isFourcus = false;
+        private bool isFocused = false;
         private NSTrackingArea _trackingArea;
 
         private readonly NSColor ActiveColor = NSColor.FromRgb(70, 70, 70);
@@ -95,14 +95,14 @@ namespace StreamingSettingTransfer
         public override void DidEndEditing(NSNotification notification)
         {
             base.DidEndEditing(notification);
-            isFourcus = false;
+            isFocused = false;
         }
 
         public override bool BecomeFirstResponder()
         {
             if (base.BecomeFirstResponder())
             {
-                isFourcus = true;
+                isFocused = true;
                 return true;
             }
             else
@@ -120,7 +120,7 @@ namespace StreamingSettingTransfer
             NSBezierPath bezierPath = new NSBezierPath() { LineWidth = borderWidth };
             bezierPath.MoveTo(new CGPoint(0, cellFrame.Height - borderWidth / 2));
             bezierPath.LineTo(new CGPoint(cellFrame.Width, cellFrame.Height - borderWidth / 2));
-            if (isFourcus)
+            if (isFocused)
             {
                 NSColor.FromRgb(4, 112, 191).SetStroke();//蓝色
             }
@@ -217,7 +217,7 @@ namespace StreamingSettingTransfer
 							}
 							catch
 							{
-								SelectRange = new NSRange(256, 256);
+								SelectRange = new NSRange(defaultRangeVal, defaultRangeVal);
 							}
 							NSApplication.SharedApplication.SendAction(new ObjCRuntime.Selector("paste:"), null, this);
                             return true;

@@ -32,13 +32,13 @@ namespace StreamingSettingTransfer
 
 		public override void SelectWithFrame(CGRect cellFrame, NSView inView, NSText editor, NSObject delegateObject, nint selStart, nint selLength)
 		{
-			cellFrame.Height -= 1;
+			cellFrame.Height -= borderThickness;
 			base.SelectWithFrame(cellFrame, inView, editor, delegateObject, selStart, selLength);
 		}
 
 		public override void DrawWithFrame(CGRect cellFrame, NSView inView)
 		{
-			cellFrame.Height -= 1;
+			cellFrame.Height -= borderThickness;
 			base.DrawWithFrame(cellFrame, inView);
 		}
 	}
