@@ -24,8 +24,8 @@ namespace StreamingSettingTransfer
         }
         private CustomDialogState _state;
         private string _fileName = "./.Agree";
-        private string _usEulaName = $"StreamingSettingTransfer.Resources.License_US.txt";
-        private string _othersEulaName = $"StreamingSettingTransfer.Resources.License_Others.txt";
+        private string _usEulaName = "StreamingSettingTransfer.Resources.License_US.txt";
+        private string _othersEulaName = "StreamingSettingTransfer.Resources.License_Others.txt";
         private string _usEula = "";
         private string _othersEula = "";
         public EulaPageController (IntPtr handle) : base (handle)

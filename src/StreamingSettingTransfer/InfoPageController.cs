@@ -60,10 +60,8 @@ namespace StreamingSettingTransfer
         partial void HelpButtonClick (NSObject sender)
         {
             try {
-                var appFilePath = _helpFile;
-
-                if (File.Exists (appFilePath)) {
-                    NSWorkspace.SharedWorkspace.OpenFile (appFilePath);
+                if (File.Exists (_helpFile)) {
+                    NSWorkspace.SharedWorkspace.OpenFile (_helpFile);
                 }
             } catch {
             }

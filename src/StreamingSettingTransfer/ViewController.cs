@@ -91,7 +91,7 @@ namespace StreamingSettingTransfer
                     _isShowPassword = true;
                     StreamName.Hidden = false;
                     StreamNameSecure.Hidden = true;
-                    _endShowTimer = NSTimer.CreateScheduledTimer (20, false, new Action<NSTimer>(timeOutShowPassword));
+                    _endShowTimer = NSTimer.CreateScheduledTimer (20, false, timeOutShowPassword);
                 }
             } catch {
                 _state = CustomDialogState.SystemError;
