@@ -3,7 +3,7 @@ using System.IO;
 
 namespace StreamingSettingTransfer.Tests
 {
-    /// <summary>The Mac jobs, through the program as the stand-in host loads it from Main.storyboard.</summary>
+    /// <summary>The Mac program's tasks, through the program as the stand-in host loads it from Main.storyboard.</summary>
     public class MacProgramTests : IDisposable
     {
         private readonly MacProgram program = new MacProgram();
